@@ -64,6 +64,7 @@ namespace ModbusMonitor
             this.bt0.Text = "0";
             this.toolTip1.SetToolTip(this.bt0, "Re-Read Setpoint 0");
             this.bt0.UseVisualStyleBackColor = true;
+            this.bt0.Click += new EventHandler(this.btReRead_Click);
             this.bt1.Location = new Point(1, 0x2f);
             this.bt1.Name = "bt1";
             this.bt1.Size = new Size(0x20, 0x17);
@@ -71,6 +72,7 @@ namespace ModbusMonitor
             this.bt1.Text = "1";
             this.toolTip1.SetToolTip(this.bt1, "Re-Read Setpoint 1");
             this.bt1.UseVisualStyleBackColor = true;
+            this.bt1.Click += new EventHandler(this.btReRead_Click);
             this.bt2.Location = new Point(1, 70);
             this.bt2.Name = "bt2";
             this.bt2.Size = new Size(0x20, 0x17);
@@ -78,6 +80,7 @@ namespace ModbusMonitor
             this.bt2.Text = "2";
             this.toolTip1.SetToolTip(this.bt2, "Re-Read Setpoint 2");
             this.bt2.UseVisualStyleBackColor = true;
+            this.bt2.Click += new EventHandler(this.btReRead_Click);
             this.bt3.Location = new Point(1, 0x5d);
             this.bt3.Name = "bt3";
             this.bt3.Size = new Size(0x20, 0x17);
@@ -85,6 +88,7 @@ namespace ModbusMonitor
             this.bt3.Text = "3";
             this.toolTip1.SetToolTip(this.bt3, "Re-Read Setpoint 3");
             this.bt3.UseVisualStyleBackColor = true;
+            this.bt3.Click += new EventHandler(this.btReRead_Click);
             this.btSetpoint.Location = new Point(0x27, 1);
             this.btSetpoint.Name = "btSetpoint";
             this.btSetpoint.Size = new Size(0x44, 0x17);
@@ -189,67 +193,78 @@ namespace ModbusMonitor
         {
             for (int i = 0; i < 4; i++)
             {
-                // Writing the index to 0x2067 selects which setpoint the registers at
-                // 0x2068..0x206D refer to, so it must come before the reads. If it fails, that row
-                // keeps whatever text it had.
-                CModbusFrame frame = this.modbus.WriteSingleRegister(0x2067, (short) i);
-                if (!frame.Error)
-                {
-                    EditFormSetpointItem item = null;
-                    switch (i)
-                    {
-                        case 0:
-                            item = this.editFormSetpointItem0;
-                            break;
-
-                        case 1:
-                            item = this.editFormSetpointItem1;
-                            break;
-
-                        case 2:
-                            item = this.editFormSetpointItem2;
-                            break;
-
-                        case 3:
-                            item = this.editFormSetpointItem3;
-                            break;
-                    }
-                    frame = this.modbus.ReadRegisters(0x206c, 2);
-                    if (!frame.Error)
-                    {
-                        // Each value spans two registers and is read as one integer. A failed read
-                        // shows "-".
-                        item.tbSet.Text = frame.GetInteger().ToString();
-                    }
-                    else
-                    {
-                        item.tbSet.Text = "-";
-                    }
-                    frame = this.modbus.ReadRegisters(0x206a, 2);
-                    if (!frame.Error)
-                    {
-                        item.tbHyst.Text = frame.GetInteger().ToString();
-                    }
-                    else
-                    {
-                        item.tbHyst.Text = "-";
-                    }
-                    frame = this.modbus.ReadRegisters(0x2068, 2);
-                    if (!frame.Error)
-                    {
-                        item.tbAction.Text = frame.GetInteger().ToString();
-                    }
-                    else
-                    {
-                        item.tbAction.Text = "-";
-                    }
-                    // Clears the change flags after filling the boxes, so the loaded text does not
-                    // count as an edit.
-                    item.ClearChanged();
-                }
+                this.ReadSetpoint(i);
             }
             base.ShowDialog();
             return this.result;
+        }
+
+        private void ReadSetpoint(int i)
+        {
+            // Writing the index to 0x2067 selects which setpoint the registers at
+            // 0x2068..0x206D refer to, so it must come before the reads. If it fails, that row
+            // keeps whatever text it had.
+            CModbusFrame frame = this.modbus.WriteSingleRegister(0x2067, (short) i);
+            if (!frame.Error)
+            {
+                EditFormSetpointItem item = null;
+                switch (i)
+                {
+                    case 0:
+                        item = this.editFormSetpointItem0;
+                        break;
+
+                    case 1:
+                        item = this.editFormSetpointItem1;
+                        break;
+
+                    case 2:
+                        item = this.editFormSetpointItem2;
+                        break;
+
+                    case 3:
+                        item = this.editFormSetpointItem3;
+                        break;
+                }
+                frame = this.modbus.ReadRegisters(0x206c, 2);
+                if (!frame.Error)
+                {
+                    // Each value spans two registers and is read as one integer. A failed read
+                    // shows "-".
+                    item.tbSet.Text = frame.GetInteger().ToString();
+                }
+                else
+                {
+                    item.tbSet.Text = "-";
+                }
+                frame = this.modbus.ReadRegisters(0x206a, 2);
+                if (!frame.Error)
+                {
+                    item.tbHyst.Text = frame.GetInteger().ToString();
+                }
+                else
+                {
+                    item.tbHyst.Text = "-";
+                }
+                frame = this.modbus.ReadRegisters(0x2068, 2);
+                if (!frame.Error)
+                {
+                    item.tbAction.Text = frame.GetInteger().ToString();
+                }
+                else
+                {
+                    item.tbAction.Text = "-";
+                }
+                // Clears the change flags after filling the boxes, so the loaded text does not
+                // count as an edit.
+                item.ClearChanged();
+            }
+        }
+
+        private void btReRead_Click(object sender, EventArgs e)
+        {
+            // Each row button is captioned with its setpoint number.
+            this.ReadSetpoint(int.Parse(((Button) sender).Text));
         }
 
         private void UpdateSetpointData(EditFormSetpointItem ei, int i)

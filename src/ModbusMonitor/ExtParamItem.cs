@@ -51,6 +51,34 @@ namespace ModbusMonitor
 		{
 			this.btSet.Enabled = false;
 		}
+
+		/// <summary>
+		/// Selects board ExtBoardNo at 8306, then shows every row after the first with the value
+		/// at 8314 for its ParamNo written to 8307; a row whose reply is an Error keeps its text.
+		/// </summary>
+		public static void ReadParams(Modbus.ModbusConnection modbus, int ExtBoardNo, ExtParamItem[] items)
+		{
+			Modbus.CModbusFrame frame = modbus.WriteSingleRegister(8306, ExtBoardNo);
+			if (!frame.Error)
+			{
+				for (int i = 1; i < items.Length; i++)
+				{
+					frame = modbus.WriteSingleRegister(8307, items[i].ParamNo);
+					if (!frame.Error)
+					{
+						frame = modbus.ReadRegisters(8314, 2);
+						if (!frame.Error)
+						{
+							items[i].Value = frame.GetInteger().ToString();
+						}
+					}
+				}
+				for (int i = 0; i < items.Length; i++)
+				{
+					items[i].Clear();
+				}
+			}
+		}
 		#region Control Constructor
 		public ExtParamItem()
 		{

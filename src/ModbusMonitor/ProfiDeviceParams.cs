@@ -53,6 +53,12 @@ namespace ModbusMonitor
 
 		#region IDeviceParams Members
 
+		public void UpdateParams()
+		{
+			extParamItems[0].Value = "133";
+			ExtParamItem.ReadParams(modbus, extBoardNo, extParamItems);
+		}
+
 		public int ExtBoardNo
 		{
 			get { return extBoardNo; }

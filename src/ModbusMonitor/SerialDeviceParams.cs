@@ -58,6 +58,12 @@ namespace ModbusMonitor
 
 		#region IDeviceParams Members
 
+		public void UpdateParams()
+		{
+			extParamItems[0].Value = "134";
+			ExtParamItem.ReadParams(modbus, extBoardNo, extParamItems);
+		}
+
 		public int ExtBoardNo
 		{
 			get { return extBoardNo; }
