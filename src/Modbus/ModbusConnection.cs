@@ -31,12 +31,14 @@ namespace Modbus
             SubAddr = 0;
             ModbusEvent = new AutoResetEvent(false);
             th = new Thread(Reader);
+            th.IsBackground = true;
             th.Start();
         }
 
         /// <summary>
-        /// The finalizer calls Shutdown so the reader thread and the socket are released even
-        /// without an explicit call.
+        /// The finalizer calls Shutdown. The reader thread refers to the connection, so it runs only
+        /// once that thread has ended; as a background thread, the reader does not keep the process
+        /// alive when a connection is dropped without Shutdown.
         /// </summary>
         ~ModbusConnection()
         {
@@ -96,9 +98,11 @@ namespace Modbus
                     LastRequest = CModbusFrame.CreateModBusRequest(0, SubAddr, reg, (short)count);
                 }
                 byte[] data = LastRequest.ToByteArray();
+                // A reply that came after an earlier request timed out left the event set.
+                ModbusEvent.Reset();
                 s.Send(data);
-                // The reply is not matched by transaction id, so a late reply to an earlier
-                // request can be returned here.
+                // The reply is not matched by transaction id, so a reply to an earlier request
+                // that comes only after this one was sent can be returned here.
                 if (ModbusEvent.WaitOne(500))
                 {
                     ret = LastResult;
@@ -127,6 +131,8 @@ namespace Modbus
                     LastRequest = CModbusFrame.CreateModbusFrame(0, SubAddr, reg, (Int16)value);
                 }
                 byte[] data = LastRequest.ToByteArray();
+                // A reply that came after an earlier request timed out left the event set.
+                ModbusEvent.Reset();
                 s.Send(data);
                 // Write requests wait only 100 ms for a reply, against 500 ms for reads.
                 if (ModbusEvent.WaitOne(100))
@@ -157,6 +163,8 @@ namespace Modbus
                     LastRequest = CModbusFrame.CreateModbusFrame(0, SubAddr, reg, value);
                 }
                 byte[] data = LastRequest.ToByteArray();
+                // A reply that came after an earlier request timed out left the event set.
+                ModbusEvent.Reset();
                 s.Send(data);
                 if (ModbusEvent.WaitOne(100))
                 {
@@ -172,25 +180,39 @@ namespace Modbus
         }
 
         /// <summary>
-        /// Each Receive is taken as exactly one frame. Exceptions are swallowed and the loop
-        /// retries after 10 ms until run is cleared.
+        /// Frames are cut from the received bytes by the length in their header, so a reply split
+        /// over several Receives is joined, and of replies received together the last is delivered.
+        /// Exceptions are swallowed and the loop retries after 10 ms until run is cleared.
         /// </summary>
         private void Reader()
         {
             int rxLen;
+            int fill = 0;
+            int frameLen;
             byte[] data = new byte[2048];
             run = true;
             while (run)
             {
                 try
                 {
-                    rxLen = s.Receive(data);
+                    rxLen = s.Receive(data, fill, data.Length - fill, SocketFlags.None);
                     if (rxLen > 0)
                     {
-                        byte[] res = new byte[rxLen];
-                        Array.Copy(data, res, rxLen);
-                        LastResult = CModbusFrame.CreateModbusFrame(res);
-                        ModbusEvent.Set();
+                        fill += rxLen;
+                        CModbusFrame frame = null;
+                        while ((fill >= 6) && (fill >= (frameLen = (data[4] << 8) + data[5] + 6)))
+                        {
+                            byte[] res = new byte[frameLen];
+                            Array.Copy(data, res, frameLen);
+                            fill -= frameLen;
+                            Array.Copy(data, frameLen, data, 0, fill);
+                            frame = CModbusFrame.CreateModbusFrame(res);
+                        }
+                        if (frame != null)
+                        {
+                            LastResult = frame;
+                            ModbusEvent.Set();
+                        }
                     }
                 }
                 catch

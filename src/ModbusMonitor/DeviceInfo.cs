@@ -51,10 +51,14 @@ namespace ModbusMonitor
 
             DeviceInfo e = new DeviceInfo(rf);
             // The set compares by address alone, so a second frame from a known address is dropped
-            // and the first entry is kept.
+            // with its socket, and the first entry is kept.
             if (!devList.Contains(e))
             {
                 devList.Add(e);
+            }
+            else
+            {
+                e.s.Close();
             }
 
             return;
@@ -95,6 +99,11 @@ namespace ModbusMonitor
             EndPoint ep2 = ep;
             CModbusFrame response = null;
 
+            // A reply that came after an earlier request timed out is still queued: drop it.
+            while (s.Available > 0)
+            {
+                s.ReceiveFrom(data, ref ep2);
+            }
             s.SendTo(request.ToByteArray(), ep);
 
             // With the one-second timeout, a missing reply throws SocketException here rather than

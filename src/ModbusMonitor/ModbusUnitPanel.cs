@@ -49,9 +49,10 @@ namespace ModbusMonitor
       devInfo.RS = -1;
       // now update IV and RS
       // Make a connection to talk to the device
+      Modbus.ModbusConnection mbc = null;
       try
         {
-        Modbus.ModbusConnection mbc = new Modbus.ModbusConnection(devInfo.IPAddress);
+        mbc = new Modbus.ModbusConnection(devInfo.IPAddress);
         Modbus.CModbusFrame mbfReceive = null;
         // Unit ID 0x8721 keeps its version and serial at different registers from other units.
         if (devInfo.ID == 0x8721)
@@ -93,10 +94,18 @@ namespace ModbusMonitor
       catch
         {
         devInfo.DevOK = false;
+        if (mbc != null) mbc.Shutdown();
         }
 
       // Invoke runs the label updates on the UI thread and blocks this worker until they finish.
-      Invoke(new UpdateUnitPanelHandler(UpdateUnitPanel2));
+      // It throws when the panel has no handle, as once it is disposed: nothing is left to show.
+      try
+        {
+        Invoke(new UpdateUnitPanelHandler(UpdateUnitPanel2));
+        }
+      catch (InvalidOperationException)
+        {
+        }
       }
     private void UpdateUnitPanel2()
       {
