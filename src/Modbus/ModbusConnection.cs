@@ -84,7 +84,7 @@ namespace Modbus
         public CModbusFrame ReadRegisters(int reg, int count)
         {
             CModbusFrame ret = null;
-            TimeoutException bgones = null;
+            TimeoutException timeout = null;
             lock (s)
             {
                 // Registers at 0x3300 and above are addressed with unit id 0xFF instead of
@@ -109,17 +109,17 @@ namespace Modbus
                 }
                 else
                 {
-                    bgones = new TimeoutException();
+                    timeout = new TimeoutException();
                 }
             }
-            if (bgones != null) throw bgones;
+            if (timeout != null) throw timeout;
             return ret;
         }
 
         public CModbusFrame WriteSingleRegister(int reg, int value)
         {
             CModbusFrame ret = null;
-            TimeoutException bgones = null;
+            TimeoutException timeout = null;
             lock (s)
             {
                 if (reg >= 0x3300)
@@ -141,17 +141,17 @@ namespace Modbus
                 }
                 else
                 {
-                    bgones = new TimeoutException();
+                    timeout = new TimeoutException();
                 }
             }
-            if (bgones != null) throw bgones;
+            if (timeout != null) throw timeout;
             return ret;
         }
 
         public CModbusFrame WriteRegisters(int reg, int value)
         {
             CModbusFrame ret = null;
-            TimeoutException bgones = null;
+            TimeoutException timeout = null;
             lock (s)
             {
                 if (reg >= 0x3300)
@@ -172,10 +172,10 @@ namespace Modbus
                 }
                 else
                 {
-                    bgones = new TimeoutException();
+                    timeout = new TimeoutException();
                 }
             }
-            if (bgones != null) throw bgones;
+            if (timeout != null) throw timeout;
             return ret;
         }
 
