@@ -32,16 +32,16 @@ namespace ModbusMonitor
       {
       get
         {
-        byte[] normalBytes = address.GetAddressBytes();
-        byte[] biasBytes = new byte[normalBytes.Length];
+        byte[] addressBytes = address.GetAddressBytes();
+        byte[] broadcastBytes = new byte[addressBytes.Length];
 
         byte[] maskBytes = IPv4Mask.GetAddressBytes();
 
-        for (int i = 0; i < normalBytes.Length; i++)
+        for (int i = 0; i < addressBytes.Length; i++)
           {
-          biasBytes[i] = (byte)(normalBytes[i] | (~maskBytes[i]));
+          broadcastBytes[i] = (byte)(addressBytes[i] | (~maskBytes[i]));
           }
-        return new IPAddress(biasBytes);
+        return new IPAddress(broadcastBytes);
         }
       }
 
