@@ -45,7 +45,7 @@ namespace ModbusMonitor
         }
       MacString = sb.ToString();
       devInfo.MAC = MacString;
-      // -1 means the serial was not read; UpdateUnitPanel2 turns it into an empty display.
+      // -1 means the serial was not read; UpdateUnitLabels turns it into an empty display.
       devInfo.RS = -1;
       // now update IV and RS
       // Make a connection to talk to the device
@@ -67,8 +67,8 @@ namespace ModbusMonitor
           {
           // Only the second register is used: its low byte is the major part and its high byte the
           // minor, so 0x0C02 shows as "2.12".
-          byte[] aiBuf = { (byte)(mbfReceive.Data[1] >> 8), (byte)mbfReceive.Data[1] };
-          devInfo.IV = ((int)aiBuf[1]).ToString() + "." + ((int)aiBuf[0]).ToString("D2");
+          byte[] versionBytes = { (byte)(mbfReceive.Data[1] >> 8), (byte)mbfReceive.Data[1] };
+          devInfo.IV = versionBytes[1].ToString() + "." + versionBytes[0].ToString("D2");
           }
         else
           {
@@ -101,13 +101,13 @@ namespace ModbusMonitor
       // It throws when the panel has no handle, as once it is disposed: nothing is left to show.
       try
         {
-        Invoke(new UpdateUnitPanelHandler(UpdateUnitPanel2));
+        Invoke(new UpdateUnitPanelHandler(UpdateUnitLabels));
         }
       catch (InvalidOperationException)
         {
         }
       }
-    private void UpdateUnitPanel2()
+    private void UpdateUnitLabels()
       {
       lbMAC.Text = "MAC= " + devInfo.MAC;
       if (devInfo.DevOK)
