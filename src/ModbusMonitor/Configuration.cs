@@ -17,8 +17,6 @@ namespace ModbusMonitor
         {
             get
             {
-                string[] spl = System.Windows.Forms.Application.ExecutablePath.Split('\\');
-                string[] spl2 = spl[spl.Length - 1].Split('.');
                 //datadir
                 if (Doc == null)
                 {
