@@ -68,7 +68,7 @@ namespace ModbusMonitor
     /// </summary>
     public IEnumerator<ParameterItem> GetEnumerator()
       {
-      return (IEnumerator<ParameterItem>)ParameterList.GetEnumerator();
+      return ParameterList.GetEnumerator();
       }
 
     #endregion
