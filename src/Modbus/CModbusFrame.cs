@@ -363,7 +363,6 @@ namespace Modbus
         public override string ToString()
         {
             StringBuilder tmp;
-            int i;
             int j;
             string ret;
             try
