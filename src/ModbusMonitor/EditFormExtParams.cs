@@ -77,7 +77,7 @@ namespace ModbusMonitor
                                     // All panels are docked to fill the same Panel2 and are
                                     // stacked. Which one is visible depends on BringToFront in
                                     // treeView1_AfterSelect.
-                                    canParams.Size = new Size(0x189, 0x17e);
+                                    canParams.Size = new Size(393, 382);
                                     canParams.TabIndex = 0;
                                     this.splitContainer2.Panel2.Controls.Add(canParams);
                                     node.Tag = canParams;
@@ -92,7 +92,7 @@ namespace ModbusMonitor
                                     ethParams.Dock = DockStyle.Fill;
                                     ethParams.Location = new Point(0, 0);
                                     ethParams.Name = "ethDeviceParams1";
-                                    ethParams.Size = new Size(0x189, 0x17e);
+                                    ethParams.Size = new Size(393, 382);
                                     ethParams.TabIndex = 1;
                                     this.splitContainer2.Panel2.Controls.Add(ethParams);
                                     node.Tag = ethParams;
@@ -107,7 +107,7 @@ namespace ModbusMonitor
                                     profiParams.Dock = DockStyle.Fill;
                                     profiParams.Location = new Point(0, 0);
                                     profiParams.Name = "profiDeviceParams1";
-                                    profiParams.Size = new Size(0x189, 0x17e);
+                                    profiParams.Size = new Size(393, 382);
                                     profiParams.TabIndex = 2;
                                     this.splitContainer2.Panel2.Controls.Add(profiParams);
                                     node.Tag = profiParams;
@@ -122,7 +122,7 @@ namespace ModbusMonitor
                                     serialParams.Dock = DockStyle.Fill;
                                     serialParams.Location = new Point(0, 0);
                                     serialParams.Name = "serialDeviceParams1";
-                                    serialParams.Size = new Size(0x189, 0x17e);
+                                    serialParams.Size = new Size(393, 382);
                                     serialParams.TabIndex = 3;
                                     this.splitContainer2.Panel2.Controls.Add(serialParams);
                                     node.Tag = serialParams;
@@ -150,7 +150,7 @@ namespace ModbusMonitor
                                     digitalParams.Dock = DockStyle.Fill;
                                     digitalParams.Location = new Point(0, 0);
                                     digitalParams.Name = "ditalDeviceParams1";
-                                    digitalParams.Size = new Size(0x189, 0x17e);
+                                    digitalParams.Size = new Size(393, 382);
                                     digitalParams.TabIndex = 6;
                                     this.splitContainer2.Panel2.Controls.Add(digitalParams);
                                     node.Tag = digitalParams;
@@ -295,9 +295,9 @@ namespace ModbusMonitor
 
         private void splitContainer1_SizeChanged(object sender, EventArgs e)
         {
-            // Keeps the bottom pane 0x23 (35) pixels high for the Close button. For example, a
-            // height of 0x1A5 (421) gives a splitter distance of 386.
-            this.splitContainer1.SplitterDistance = this.splitContainer1.Size.Height - 0x23;
+            // Keeps the bottom pane 35 pixels high for the Close button. For example, a height of
+            // 421 gives a splitter distance of 386.
+            this.splitContainer1.SplitterDistance = this.splitContainer1.Size.Height - 35;
         }
 
         private void btOK_Click(object sender, EventArgs e)
@@ -337,16 +337,16 @@ namespace ModbusMonitor
             this.splitContainer1.Orientation = Orientation.Horizontal;
             this.splitContainer1.Panel1.Controls.Add(this.splitContainer2);
             this.splitContainer1.Panel2.Controls.Add(this.btOK);
-            this.splitContainer1.Size = new Size(0x225, 0x1a5);
-            this.splitContainer1.SplitterDistance = 0x17e;
+            this.splitContainer1.Size = new Size(549, 421);
+            this.splitContainer1.SplitterDistance = 382;
             this.splitContainer1.TabIndex = 0;
             this.splitContainer1.SizeChanged += new EventHandler(this.splitContainer1_SizeChanged);
             this.splitContainer2.Dock = DockStyle.Fill;
             this.splitContainer2.Location = new Point(0, 0);
             this.splitContainer2.Name = "splitContainer2";
             this.splitContainer2.Panel1.Controls.Add(this.treeView1);
-            this.splitContainer2.Size = new Size(0x225, 0x17e);
-            this.splitContainer2.SplitterDistance = 0x98;
+            this.splitContainer2.Size = new Size(549, 382);
+            this.splitContainer2.SplitterDistance = 152;
             this.splitContainer2.TabIndex = 0;
             this.treeView1.Dock = DockStyle.Fill;
             this.treeView1.Location = new Point(0, 0);
@@ -355,12 +355,12 @@ namespace ModbusMonitor
             node.Text = "ExtBoards";
             TreeNode[] nodeArray = new TreeNode[] { node };
             this.treeView1.Nodes.AddRange(nodeArray);
-            this.treeView1.Size = new Size(0x98, 0x17e);
+            this.treeView1.Size = new Size(152, 382);
             this.treeView1.TabIndex = 0;
             this.treeView1.AfterSelect += new TreeViewEventHandler(this.treeView1_AfterSelect);
-            this.btOK.Location = new Point(0x1c5, 3);
+            this.btOK.Location = new Point(453, 3);
             this.btOK.Name = "btOK";
-            this.btOK.Size = new Size(0x4b, 0x17);
+            this.btOK.Size = new Size(75, 23);
             this.btOK.TabIndex = 0;
             this.btOK.Text = "Close";
             this.btOK.UseVisualStyleBackColor = true;
@@ -368,7 +368,7 @@ namespace ModbusMonitor
             base.AcceptButton = this.btOK;
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x225, 0x1a5);
+            base.ClientSize = new Size(549, 421);
             base.ControlBox = false;
             base.Controls.Add(this.splitContainer1);
             base.Name = "EditFormExtParams";

@@ -57,19 +57,19 @@ namespace ModbusMonitor
             base.SuspendLayout();
             this.tbSet.Location = new Point(0, 0);
             this.tbSet.Name = "tbSet";
-            this.tbSet.Size = new Size(0x44, 20);
+            this.tbSet.Size = new Size(68, 20);
             this.tbSet.TabIndex = 0;
             this.tbSet.TextAlign = HorizontalAlignment.Right;
             this.tbSet.TextChanged += new EventHandler(this.tbSet_TextChanged);
-            this.tbHyst.Location = new Point(0x4a, 0);
+            this.tbHyst.Location = new Point(74, 0);
             this.tbHyst.Name = "tbHyst";
-            this.tbHyst.Size = new Size(0x44, 20);
+            this.tbHyst.Size = new Size(68, 20);
             this.tbHyst.TabIndex = 1;
             this.tbHyst.TextAlign = HorizontalAlignment.Right;
             this.tbHyst.TextChanged += new EventHandler(this.tbHyst_TextChanged);
-            this.tbAction.Location = new Point(0x94, 0);
+            this.tbAction.Location = new Point(148, 0);
             this.tbAction.Name = "tbAction";
-            this.tbAction.Size = new Size(0x44, 20);
+            this.tbAction.Size = new Size(68, 20);
             this.tbAction.TabIndex = 2;
             this.tbAction.TextAlign = HorizontalAlignment.Right;
             this.tbAction.TextChanged += new EventHandler(this.tbAction_TextChanged);
@@ -77,7 +77,7 @@ namespace ModbusMonitor
             base.Controls.Add(this.tbHyst);
             base.Controls.Add(this.tbSet);
             base.Name = "EditFormSetpointItem";
-            base.Size = new Size(0xd8, 0x17);
+            base.Size = new Size(216, 23);
             base.ResumeLayout(false);
         }
     }
