@@ -45,7 +45,7 @@ namespace ModbusMonitor
                 // Every board access follows the same sequence: write the slot number to 0x2072,
                 // write the parameter number to 0x2073, then read or write the two-register value
                 // at 0x207A.
-                CModbusFrame frame = this.modbus.WriteSingleRegister(0x2072, (short) i);
+                CModbusFrame frame = this.modbus.WriteSingleRegister(0x2072, i);
                 if (!frame.Error)
                 {
                     // Parameter number 0 gives the board type code.

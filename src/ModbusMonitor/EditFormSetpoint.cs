@@ -204,7 +204,7 @@ namespace ModbusMonitor
             // Writing the index to 0x2067 selects which setpoint the registers at
             // 0x2068..0x206D refer to, so it must come before the reads. If it fails, that row
             // keeps whatever text it had.
-            CModbusFrame frame = this.modbus.WriteSingleRegister(0x2067, (short) i);
+            CModbusFrame frame = this.modbus.WriteSingleRegister(0x2067, i);
             if (!frame.Error)
             {
                 EditFormSetpointItem item = null;
@@ -271,7 +271,7 @@ namespace ModbusMonitor
         {
             // The setpoint has to be selected again before writing, because ShowDialog left the
             // last index selected.
-            CModbusFrame frame = this.modbus.WriteSingleRegister(0x2067, (short) i);
+            CModbusFrame frame = this.modbus.WriteSingleRegister(0x2067, i);
             if (!frame.Error)
             {
                 if (ei.tbActionChanged)
