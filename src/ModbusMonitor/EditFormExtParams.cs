@@ -70,7 +70,7 @@ namespace ModbusMonitor
                                 {
                                     node = new TreeNode("ExtCanDevice");
                                     CanDeviceParams canParams = new CanDeviceParams(i, this.modbus);
-                                    canParams.ParamChanged += new EventHandler(this.canp_ParamChanged);
+                                    canParams.ParamChanged += new EventHandler(this.canParams_ParamChanged);
                                     canParams.Dock = DockStyle.Fill;
                                     canParams.Location = new Point(0, 0);
                                     canParams.Name = "canDeviceParams1";
@@ -88,7 +88,7 @@ namespace ModbusMonitor
                                 {
                                     node = new TreeNode("ExtEthDevice");
                                     EthDeviceParams ethParams = new EthDeviceParams(i, this.modbus);
-                                    ethParams.ParamChanged += new EventHandler(this.ethp_ParamChanged);
+                                    ethParams.ParamChanged += new EventHandler(this.ethParams_ParamChanged);
                                     ethParams.Dock = DockStyle.Fill;
                                     ethParams.Location = new Point(0, 0);
                                     ethParams.Name = "ethDeviceParams1";
@@ -103,7 +103,7 @@ namespace ModbusMonitor
                                 {
                                     node = new TreeNode("ExtProfiDevice");
                                     ProfiDeviceParams profiParams = new ProfiDeviceParams(i, this.modbus);
-                                    profiParams.ParamChanged += new EventHandler(this.profip_ParamChanged);
+                                    profiParams.ParamChanged += new EventHandler(this.profiParams_ParamChanged);
                                     profiParams.Dock = DockStyle.Fill;
                                     profiParams.Location = new Point(0, 0);
                                     profiParams.Name = "profiDeviceParams1";
@@ -118,7 +118,7 @@ namespace ModbusMonitor
                                 {
                                     node = new TreeNode("ExtSerialDevice");
                                     SerialDeviceParams serialParams = new SerialDeviceParams(i, this.modbus);
-                                    serialParams.ParamChanged += new EventHandler(this.serp_ParamChanged);
+                                    serialParams.ParamChanged += new EventHandler(this.serialParams_ParamChanged);
                                     serialParams.Dock = DockStyle.Fill;
                                     serialParams.Location = new Point(0, 0);
                                     serialParams.Name = "serialDeviceParams1";
@@ -149,7 +149,7 @@ namespace ModbusMonitor
                                     DigitalDeviceParams digitalParams = new DigitalDeviceParams(i, this.modbus);
                                     digitalParams.Dock = DockStyle.Fill;
                                     digitalParams.Location = new Point(0, 0);
-                                    digitalParams.Name = "ditalDeviceParams1";
+                                    digitalParams.Name = "digitalDeviceParams1";
                                     digitalParams.Size = new Size(393, 382);
                                     digitalParams.TabIndex = 6;
                                     this.splitContainer2.Panel2.Controls.Add(digitalParams);
@@ -176,7 +176,7 @@ namespace ModbusMonitor
             return this.result;
         }
 
-        private void canp_ParamChanged(object sender, EventArgs e)
+        private void canParams_ParamChanged(object sender, EventArgs e)
         {
             // Only parameters 1 to 6 are written for a CAN board. On a write error, the code is
             // read from the error frame.
@@ -200,7 +200,7 @@ namespace ModbusMonitor
             }
         }
 
-        private void ethp_ParamChanged(object sender, EventArgs e)
+        private void ethParams_ParamChanged(object sender, EventArgs e)
         {
             EthDeviceParams device = (EthDeviceParams) sender;
             ExtParamItem extParamItem = ((ParamChangedEventArgs) e).ExtParamItem;
@@ -218,11 +218,11 @@ namespace ModbusMonitor
                             // A last octet of 128 or more overflows into the sign bit. In the
                             // default unchecked context the bit pattern is kept and the int
                             // becomes negative.
-                            int num = addressBytes[3] * 0x1000000;
-                            num += addressBytes[2] * 0x10000;
-                            num += addressBytes[1] * 0x100;
-                            num += addressBytes[0];
-                            frame = this.modbus.WriteRegisters(0x207a, num);
+                            int address = addressBytes[3] * 0x1000000;
+                            address += addressBytes[2] * 0x10000;
+                            address += addressBytes[1] * 0x100;
+                            address += addressBytes[0];
+                            frame = this.modbus.WriteRegisters(0x207a, address);
                             if (frame.Error)
                             {
                                 MessageBox.Show("Code " + frame.GetInteger().ToString(), "Set IP Address", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -234,7 +234,7 @@ namespace ModbusMonitor
             }
         }
 
-        private void profip_ParamChanged(object sender, EventArgs e)
+        private void profiParams_ParamChanged(object sender, EventArgs e)
         {
             ProfiDeviceParams device = (ProfiDeviceParams) sender;
             ExtParamItem extParamItem = ((ParamChangedEventArgs) e).ExtParamItem;
@@ -257,7 +257,7 @@ namespace ModbusMonitor
             }
         }
 
-        private void serp_ParamChanged(object sender, EventArgs e)
+        private void serialParams_ParamChanged(object sender, EventArgs e)
         {
             SerialDeviceParams device = (SerialDeviceParams) sender;
             ExtParamItem extParamItem = ((ParamChangedEventArgs) e).ExtParamItem;
