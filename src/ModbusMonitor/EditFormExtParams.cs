@@ -353,8 +353,7 @@ namespace ModbusMonitor
             this.treeView1.Name = "treeView1";
             node.Name = "ExtBoardsNode";
             node.Text = "ExtBoards";
-            TreeNode[] nodeArray = new TreeNode[] { node };
-            this.treeView1.Nodes.AddRange(nodeArray);
+            this.treeView1.Nodes.AddRange(new TreeNode[] { node });
             this.treeView1.Size = new Size(152, 382);
             this.treeView1.TabIndex = 0;
             this.treeView1.AfterSelect += new TreeViewEventHandler(this.treeView1_AfterSelect);
